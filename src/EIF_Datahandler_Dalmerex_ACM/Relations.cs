@@ -12,7 +12,6 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
    using torneTec.EIF.DataObject.Definitions.Opcode;
    using torneTec.EIF.Datahandler.Dalmerex.ACM;
    using torneTec.EIF.GUI.Definitions;
-   using torneTec.EIF.Object;
    using torneTec.EIF.Tools;
    using torneTec.EIF.Tools.Dalmerex.Base;
    using TorneTec.Hbc.Data;
@@ -417,7 +416,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
             iRelOccurrenceCopy = initInfo.Access.DataAspect.GetRelationAccessor("torneTec_EIF_Datahandler_Configuration_Object_Copy",
                   args[0],
                   genClone,
-                  initInfo.Access.DataAspect.GetRelationAccessor("torneTec_EIF_Datahandler_SWModule_OccurrenceInvers"),
+                  initInfo.Access.DataAspect.GetRelationAccessor("torneTec_EIF_Datahandler_SWModule_OccurrenceInverse"),
                   initInfo.Access.DataAspect.GetRelationAccessor("torneTec_EIF_Datahandler_SWModule_Occurrence"));
          }
          return iRelOccurrenceCopy;

@@ -11,7 +11,6 @@ using torneTec.EIF.Dataobject.Definitions.Opcode;
 using torneTec.Common.DSSecureInit;
 using torneTec.EIF.Messages.Definitions;
 using torneTec.EIF.Messages.Definitions.Interfaces;
-using torneTec.EIF.Object;
 
 namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
 {

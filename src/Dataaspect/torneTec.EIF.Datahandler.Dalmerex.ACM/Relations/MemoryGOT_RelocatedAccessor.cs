@@ -8,6 +8,7 @@ using TorneTec.Hbc.Data.Helpers.RelationAccessor;
 using torneTec.EIF.Dataobject.Definitions;
 using torneTec.EIF.Tools;
 using Segment = torneTec.EIF.Dataobject.Definitions.Segment;
+using Memory = torneTec.EIF.Dataobject.Definitions.Memory;
 using torneTec.EIF.Tools.Dataaspect;
 
 namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations

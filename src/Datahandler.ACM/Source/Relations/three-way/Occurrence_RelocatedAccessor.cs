@@ -59,7 +59,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations{
             this.relStatusToOrigCfgEnt = dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_Cfg_StatusTodSPACE_EIF_ConfigurationEntitiesOrig", Handle);
 
             var sorting = 
-                new Func<IObjectBase, Object>(obj => 
+                new Func<IObjectBase, object>(obj => 
                     datAddress.GetValue(obj)
                 ); 
 
