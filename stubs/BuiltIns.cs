@@ -233,7 +233,7 @@ namespace TorneTec.Hbc.Data
          else
          {
             data.GetDataAccessor<string>("EntityTypeName").SetValue(o, type);
-            switch (type)
+            switch (args.Length == 0 ? "" : type)
             {
                case "torneTec_EIF_Memory":
                   List<byte> content = new List<byte>((IEnumerable<byte>)args[1]);
