@@ -12,8 +12,9 @@ namespace ACM.Tests
 {
    public static class Model
    {
-      public static readonly Host Host = Start();
-      public static DataAspect Data { get { return Host.Access.DataAspect; } }
+      public static readonly Host StandIn = Start();
+      public static DataAspect Data { get { return StandIn.Access.DataAspect; } }
+      public static Container Handle { get { return StandIn.Handle; } }
 
       private static Host Start()
       {
@@ -26,8 +27,8 @@ namespace ACM.Tests
       public static Container NewHandle()
       {
          Container handle = new Container("Test", "");
-         handle.Add(typeof(Access), Host.Access);
-         handle.Add("DataKernel", typeof(Access), Host.BaseAccess);
+         handle.Add(typeof(Access), StandIn.Access);
+         handle.Add("DataKernel", typeof(Access), StandIn.BaseAccess);
          return handle;
       }
 
@@ -56,7 +57,7 @@ namespace ACM.Tests
 
       public static IRelationAccessor Relation(string name, params object[] args)
       {
-         return Data.GetRelationAccessor(name, args.Length == 0 ? new object[] { Host.Handle } : args);
+         return Data.GetRelationAccessor(name, args.Length == 0 ? new object[] { Handle } : args);
       }
 
       public static List<IObjectBase> Children(string relation, IObjectBase parent)
