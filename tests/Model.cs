@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TorneTec.Hbc.Data;
 using torneTec.EIF.Datahandler.Dalmerex.ACM.Relations;
+using torneTec.EIF.Messages.Definitions.Interfaces;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -73,6 +74,12 @@ namespace ACM.Tests
       public static T Get<T>(IObjectBase o, string name)
       {
          return Data.GetDataAccessor<T>(name).GetValue(o);
+      }
+
+      /// <summary>The messages posted to the application root.</summary>
+      public static List<string> Messages()
+      {
+         return torneTec.EIF.Object.GetInterface<MessageList>(torneTec.EIF.Object.CreateObject<torneTec.EIF.Object>("torneTec.EIF.ApplRoot")).Texts;
       }
 
       public static string[] Names(IEnumerable<IObjectBase> objects)

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TorneTec.Hbc.Data;
-using torneTec.EIF.Messages.Definitions.Interfaces;
 using Xunit;
 using static ACM.Tests.Model;
-using EIFObject = torneTec.EIF.Object;
 
 namespace ACM.Tests
 {
@@ -29,11 +27,6 @@ namespace ACM.Tests
          Link("torneTec_EIF_Segment", copy, relocated);
          Link("torneTec_EIF_CopyConfig", segment, relocated);
          return relocated;
-      }
-
-      private static List<string> Messages()
-      {
-         return EIFObject.GetInterface<MessageList>(EIFObject.CreateObject<EIFObject>("torneTec.EIF.ApplRoot")).Texts;
       }
 
       [Fact]
