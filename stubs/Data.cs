@@ -70,14 +70,8 @@ namespace TorneTec.Hbc.Data
    public class Container
    {
       private readonly Dictionary<(string, Type), object> values = new Dictionary<(string, Type), object>();
-      public string Name { get; }
-      public string Description { get; }
 
-      public Container(string name, string description)
-      {
-         Name = name;
-         Description = description;
-      }
+      public Container(string name, string description) { }
 
       public void Add(string name, Type type, object value) { values[(name ?? "", type)] = value; }
       public void Add(Type type, object value) { Add(null, type, value); }
@@ -155,8 +149,7 @@ namespace TorneTec.Hbc.Data.Management
    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
    public class RelationAccessorAttribute : Attribute
    {
-      public string Name { get; }
-      public RelationAccessorAttribute(string name) { Name = name; }
+      public RelationAccessorAttribute(string name) { }
    }
 
    [AttributeUsage(AttributeTargets.Method)]
@@ -169,8 +162,7 @@ namespace TorneTec.Hbc.Data.Management
    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
    public class GeneratorAttribute : Attribute
    {
-      public string Name { get; }
-      public GeneratorAttribute(string name) { Name = name; }
+      public GeneratorAttribute(string name) { }
    }
 
    [AttributeUsage(AttributeTargets.Method)]
