@@ -98,7 +98,8 @@ namespace TorneTec.Hbc.Data
          {
             return (IRelationAccessor)provider(args);
          }
-         return BuiltIns.Relation(this, Host.StoredName(name), args) ?? new StoredRelation(host, Host.StoredName(name));
+         string stored = Host.StoredName(name);
+         return BuiltIns.Relation(this, stored, args) ?? new StoredRelation(host, stored);
       }
 
       public IDataAccessor<T> GetDataAccessor<T>(string name)
