@@ -158,7 +158,8 @@ namespace TorneTec.Hbc.Data
          public override IEnumerable<IObjectBase> TopNodes { get { return top == null ? Enumerable.Empty<IObjectBase>() : Decorated.Children(top); } }
       }
 
-      /// <summary>The ordered children strictly between two siblings; null is an open end.</summary>
+      /// <summary>The ordered children from the first object, itself included, up to the second, itself left out;
+      /// null is an open end.</summary>
       private class Area : DecoratorRelationAccessor
       {
          private readonly IObjectBase after;
@@ -174,7 +175,7 @@ namespace TorneTec.Hbc.Data
          public override IEnumerable<IObjectBase> Children(IObjectBase o)
          {
             List<IObjectBase> children = Decorated.Children(o).ToList();
-            int start = after == null ? 0 : children.IndexOf(after) + 1;
+            int start = Math.Max(0, children.IndexOf(after));
             int end = before == null || !children.Contains(before) ? children.Count : children.IndexOf(before);
             return children.Skip(start).Take(end - start).ToList();
          }

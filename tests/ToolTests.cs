@@ -73,6 +73,15 @@ namespace ACM.Tests
          Assert.True(adder.Remove(placed, parent).Succeeded);
          Assert.Equal(new[] { visible, hidden, follower }, Children("torneTec_EIF_SWModule_Occurrence", parent));
          Assert.True(Get<bool>(placed, "IsDeleted"));
+
+         IObjectBase padded = New("torneTec_EIF_SWModule_Occurrence");
+         Occurrence(padded, "ReadSensors");
+         Occurrence(padded, "Pad_A", deleted: true);
+         IObjectBase padB = Occurrence(padded, "Pad_B", deleted: true);
+         Occurrence(padded, "Actuate");
+         Occurrence(padded, "Log");
+         Assert.True(adder.Add(New("torneTec_EIF_SWModule_Occurrence", "Probe"), padded, padB).Succeeded);
+         Assert.Equal(new[] { "ReadSensors", "Pad_A", "Pad_B", "Probe", "Actuate", "Log" }, Names(Children("torneTec_EIF_SWModule_Occurrence", padded)));
       }
 
       [Fact]
@@ -80,7 +89,7 @@ namespace ACM.Tests
       {
          IObjectBase parent = New("torneTec_EIF_SWModule_Occurrence");
          Occurrence(parent, "visible");
-         Occurrence(parent, "separated", SEPARATED, deleted: true);
+         Occurrence(parent, "separated", SEPARATED);
 
          Assert.False(Adder().Add(New("torneTec_EIF_SWModule_Occurrence"), parent).Succeeded);
          Assert.Equal(new[] { "visible", "separated" }, Names(Children("torneTec_EIF_SWModule_Occurrence", parent)));
