@@ -92,13 +92,14 @@ namespace ACM.Tests
          Assert.Equal(occurrences, Children("torneTec_EIF_SWModule_Occurrence", copy));
       }
 
-      private IObjectBase RelocatedGOT(uint flags, params byte[] content)
+      /// <summary>A GOT at offset (0 or 8) in its memory, which holds 8 bytes more.</summary>
+      private IObjectBase RelocatedGOT(uint flags, int offset, params byte[] content)
       {
          Relocated(code, 0x8000);
-         IObjectBase memory = Memory(0x2000, content.Concat(new byte[8]).ToArray());
+         IObjectBase memory = Memory(0x2000, new byte[offset].Concat(content).Concat(new byte[8 - offset]).ToArray());
          Link("torneTec_EIF_Memory", original, memory);
-         IObjectBase got = Segment("got", 0x2000, (ulong)content.Length, flags);
-         Relocated(got, 0x9000);
+         IObjectBase got = Segment("got", 0x2000 + (ulong)offset, (ulong)content.Length, flags);
+         Relocated(got, 0x9000 + (ulong)offset);
 
          IObjectBase gotMemory = Relation("torneTec_EIF_Datahandler_ACM_MemoryGOT_Relocated", Handle, original).Children(copy).Single();
 
@@ -111,7 +112,7 @@ namespace ACM.Tests
       [Fact]
       public void GOTWordsPointingIntoARelocatedSegmentAreRemapped()
       {
-         IObjectBase gotMemory = RelocatedGOT(GOT | BigEndian | Word, 0x00, 0x00, 0x10, 0x10, 0x00, 0x00, 0x50, 0x00);
+         IObjectBase gotMemory = RelocatedGOT(GOT | BigEndian | Word, 0, 0x00, 0x00, 0x10, 0x10, 0x00, 0x00, 0x50, 0x00);
 
          Assert.Equal(new byte[] { 0x00, 0x00, 0x80, 0x10, 0x00, 0x00, 0x50, 0x00 }, Get<IList<byte>>(gotMemory, "Content"));
          Assert.Equal(0x9000UL, Get<ulong>(gotMemory, "Address"));
@@ -120,9 +121,17 @@ namespace ACM.Tests
       [Fact]
       public void LittleEndianHalfWordGOTIsRemapped()
       {
-         IObjectBase gotMemory = RelocatedGOT(GOT | LittleEndian | HalfWord, 0x10, 0x10, 0x00, 0x50);
+         IObjectBase gotMemory = RelocatedGOT(GOT | LittleEndian | HalfWord, 0, 0x10, 0x10, 0x00, 0x50);
 
          Assert.Equal(new byte[] { 0x10, 0x80, 0x00, 0x50 }, Get<IList<byte>>(gotMemory, "Content"));
+      }
+
+      [Fact]
+      public void GOTThatStartsInsideItsMemoryAndEndsAtItsEndIsRemappedWhole()
+      {
+         IObjectBase gotMemory = RelocatedGOT(GOT | BigEndian | Word, 8, 0x00, 0x00, 0x10, 0x10, 0x00, 0x00, 0x10, 0xFC);
+
+         Assert.Equal(new byte[] { 0x00, 0x00, 0x80, 0x10, 0x00, 0x00, 0x80, 0xFC }, Get<IList<byte>>(gotMemory, "Content"));
       }
 
       [Fact]

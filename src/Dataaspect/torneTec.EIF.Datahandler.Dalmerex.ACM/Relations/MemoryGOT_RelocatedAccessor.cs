@@ -98,7 +98,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
                     {
                         ulong memoryStartAddress = this.datAddress.GetValue(memory);
                         ulong memoryEndAddress = memoryStartAddress + this.datLength.GetValue(memory);
-                        if ((segGOTOrigAddress >= memoryStartAddress) && (segGOTOrigAddress + segGOTLength < memoryEndAddress))
+                        if ((segGOTOrigAddress >= memoryStartAddress) && (segGOTOrigAddress + segGOTLength <= memoryEndAddress))
                         {
                             // Innerhalb dieses Memory Objekts befindet sich der GOT - Aber wir wissen noch nicht an welcher Adresse!
                             ulong memoryAdress = memoryStartAddress + addressDifference;
@@ -142,7 +142,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
 
                 uint totalWidth = byteWidth << 3;
                 uint startIndex = (uint)(segmentGotOrigAddress - memoryAddress);
-                while (startIndex < segmentGotOrigLength)
+                while (startIndex < segmentGotOrigAddress - memoryAddress + segmentGotOrigLength)
                 {
                     ulong value = BitHandler.ConvertValueU(result, startIndex, 0, totalWidth, bitFlags);
                     ulong? newValue = GetRemappedAddress(value, segmentsRelocatedNotGOT);
