@@ -11,10 +11,10 @@ namespace TorneTec.Hbc.Data
 {
    internal static class BuiltIns
    {
-      /// <summary>The built-in relation of that name over the relation arguments, in order; null when none.</summary>
+      /// <summary>The built-in relation of that name over the relation arguments after the leading Handle, in order; null when none.</summary>
       internal static IRelationAccessor Relation(DataAspect data, string name, IList args)
       {
-         List<IRelationAccessor> relations = args.OfType<IRelationAccessor>().ToList();
+         List<IRelationAccessor> relations = args.Cast<object>().Skip(1).OfType<IRelationAccessor>().ToList();
          IDataAccessor<uint> flags = data.GetDataAccessor<uint>("Flags");
          IDataAccessor<bool> isDeleted = data.GetDataAccessor<bool>("IsDeleted");
          switch (name)

@@ -147,6 +147,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
                   args[0],
                   relInfo,
                   initInfo.Access.DataAspect.GetRelationAccessor("torneTec_EIF_RelationChain",
+                      args[0],
                       relTSystemInv,
                       relInfo));
             }
