@@ -124,7 +124,8 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
             var SWModules  = relSWModules.Children(appl).ToList();
             for (int i = 0; i < SWModules.Count; i++)
             {
-                relDelete.Remove(SWModules[i], appl);
+                if (!relDelete.Remove(SWModules[i], appl).Succeeded)
+                    return Result.Error;
             }
 
             return datIsDeleted.SetValue(appl, true);
