@@ -35,8 +35,10 @@ namespace ACM.Tests
          IObjectBase data = Segment("data", 0x1100, 0x80, 0x2000);
          IObjectBase[] free = { Segment("small", 0x4000, 0x100), Segment("free", 0x8004, 0x200) };
 
-         var relocated = Relation("torneTec_EIF_Datahandler_ACM_Segment_Relocated", Handle, new[] { code, data }, free, Array.Empty<IObjectBase>())
-            .Children(copy).ToList();
+         IRelationAccessor relocation = Relation("torneTec_EIF_Datahandler_ACM_Segment_Relocated", Handle, new[] { code, data }, free, Array.Empty<IObjectBase>());
+         Relation("torneTec_EIF_Datahandler_ACM_Segment_Relocated", Handle, new[] { code }, new[] { Segment("other", 0x6000, 0x100) }, Array.Empty<IObjectBase>());
+         var relocated = relocation.Children(copy).ToList();
+         Assert.Equal(relocated, relocation.Children(copy));
 
          Assert.Equal(new ulong[] { 0x8008, 0x8108 }, relocated.Select(s => Get<ulong>(s, "Address")));
          Assert.Equal(new[] { "code", "data" }, Names(relocated));
@@ -66,7 +68,9 @@ namespace ACM.Tests
          IObjectBase outside = Data.GetGenerator<IObjectBase>("torneTec_EIF_Symbol").Generate("outside", 0x3000UL, 4UL, 0u);
          Link("torneTec_EIF_Symbol", original, symbol, outside);
 
-         var symbols = Relation("torneTec_EIF_Datahandler_ACM_Symbol_Relocated", Handle, original).Children(copy).ToList();
+         IRelationAccessor relocation = Relation("torneTec_EIF_Datahandler_ACM_Symbol_Relocated", Handle, original);
+         var symbols = relocation.Children(copy).ToList();
+         Assert.Equal(symbols, relocation.Children(copy));
 
          Assert.Equal(new[] { "counter" }, Names(symbols));
          Assert.Equal(0x8010UL, Get<ulong>(symbols[0], "Address"));
@@ -82,7 +86,9 @@ namespace ACM.Tests
          Set(occurrence, "Address", 0x1020UL);
          Link("torneTec_EIF_SWModule_Occurrence", original, occurrence);
 
-         var occurrences = Relation("torneTec_EIF_Datahandler_ACM_Occurrence_Relocated", Handle, original).Children(copy).ToList();
+         IRelationAccessor relocation = Relation("torneTec_EIF_Datahandler_ACM_Occurrence_Relocated", Handle, original);
+         var occurrences = relocation.Children(copy).ToList();
+         Assert.Equal(occurrences, relocation.Children(copy));
 
          Assert.Equal(new[] { "call" }, Names(occurrences));
          Assert.Equal(0x8020UL, Get<ulong>(occurrences[0], "Address"));
@@ -101,7 +107,9 @@ namespace ACM.Tests
          IObjectBase got = Segment("got", 0x2000 + (ulong)offset, (ulong)content.Length, flags);
          Relocated(got, 0x9000 + (ulong)offset);
 
-         IObjectBase gotMemory = Relation("torneTec_EIF_Datahandler_ACM_MemoryGOT_Relocated", Handle, original).Children(copy).Single();
+         IRelationAccessor relocation = Relation("torneTec_EIF_Datahandler_ACM_MemoryGOT_Relocated", Handle, original);
+         IObjectBase gotMemory = relocation.Children(copy).Single();
+         Assert.Equal(new[] { gotMemory }, relocation.Children(copy));
 
          Assert.Equal(new[] { gotMemory }, Children("torneTec_EIF_CopyConfig", memory));
          Assert.Equal(new[] { got }, Children("torneTec_EIF_CopyConfig", gotMemory));
@@ -132,6 +140,7 @@ namespace ACM.Tests
          IObjectBase gotMemory = RelocatedGOT(GOT | BigEndian | Word, 8, 0x00, 0x00, 0x10, 0x10, 0x00, 0x00, 0x10, 0xFC);
 
          Assert.Equal(new byte[] { 0x00, 0x00, 0x80, 0x10, 0x00, 0x00, 0x80, 0xFC }, Get<IList<byte>>(gotMemory, "Content"));
+         Assert.Equal(0x9008UL, Get<ulong>(gotMemory, "Address"));
       }
 
       [Fact]

@@ -19,6 +19,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
         private Access dataManagement;
         private IObjectBase OriginalSWModule;
         private IEnumerable<IObjectBase> OriginalMemories;
+        private Dictionary<IObjectBase, List<IObjectBase>> GeneratedForModule = new Dictionary<IObjectBase, List<IObjectBase>>();
         private IGenerator<IObjectBase> iGenMemory;
         private IRelationAccessor iRelSegment;
         private IRelationAccessor iRelCopyConfig;
@@ -78,6 +79,9 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
             if (this.OriginalMemories == null || !this.OriginalMemories.Any())
                 return Enumerable.Empty<IObjectBase>();
 
+            if (this.GeneratedForModule.ContainsKey(swModule))
+                return this.GeneratedForModule[swModule];
+
             IEnumerable<IObjectBase> segments = this.iRelSegment.Children(swModule);
             IEnumerable<IObjectBase> segmentsRelocatedGot = from s in segments
                                                             where (this.datFlags.GetValue(s) & (uint)Segment.Flags.SegmentRelocatedGOT) == (uint)Segment.Flags.SegmentRelocatedGOT
@@ -100,8 +104,8 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
                         ulong memoryEndAddress = memoryStartAddress + this.datLength.GetValue(memory);
                         if ((segGOTOrigAddress >= memoryStartAddress) && (segGOTOrigAddress + segGOTLength <= memoryEndAddress))
                         {
-                            // Innerhalb dieses Memory Objekts befindet sich der GOT - Aber wir wissen noch nicht an welcher Adresse!
-                            ulong memoryAdress = memoryStartAddress + addressDifference;
+                            // Innerhalb dieses Memory Objekts befindet sich der GOT - die neuen GOT Bytes liegen an der Adresse des verschobenen GOT
+                            ulong memoryAdress = segGOTRelocAddress;
                             List<byte> newContent = AddGOTBytes(memory, segmentGOTOrig, segmentsRelocatedNotGOT);
                             IObjectBase newMemory = this.iGenMemory.Generate(memoryAdress, newContent, (Memory.Flags)this.datFlags.GetValue(memory));
                             this.iRelCopyConfig.Add(segmentGOTOrig, newMemory);
@@ -113,6 +117,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
 
             }
             this.iRelMemory.Add(newList, swModule);
+            this.GeneratedForModule.Add(swModule, newList);
             return newList;
         }
 

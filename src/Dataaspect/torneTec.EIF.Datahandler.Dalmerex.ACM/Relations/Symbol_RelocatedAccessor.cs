@@ -17,6 +17,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
         private IObjectBase OriginalSWModule;
         private IEnumerable<IObjectBase> OriginalSegments;
         private IEnumerable<IObjectBase> OriginalSymbols;
+        private Dictionary<IObjectBase, List<IObjectBase>> GeneratedForModule = new Dictionary<IObjectBase, List<IObjectBase>>();
         private IGenerator<IObjectBase> iGenSymbol;
         private IRelationAccessor iRelSegment;
         private IRelationAccessor iRelSymbol;
@@ -75,6 +76,9 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
             if (this.OriginalSegments == null || !this.OriginalSegments.Any())
                 return Enumerable.Empty<IObjectBase>();
 
+            if (this.GeneratedForModule.ContainsKey(swModule))
+                return this.GeneratedForModule[swModule];
+
             List<IObjectBase> newList = new List<IObjectBase>();
             foreach (IObjectBase segment in this.OriginalSegments)
             {
@@ -106,6 +110,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
                 }
             }
             this.iRelSymbol.Add(newList, swModule);
+            this.GeneratedForModule.Add(swModule, newList);
             return newList;
         }
     }

@@ -36,8 +36,11 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
     private IDataAccessor<ulong>    datLength;
     private IDataAccessor<uint>     datFlags;
 
-    // Is shared by all instances of this type.
-    static private Dictionary<ulong, ulong> freeMemory;
+    // Free memory of this accessor's free and relocated segments, start -> length.
+    private Dictionary<ulong, ulong> freeMemory;
+
+    // Segments already relocated for each software module
+    private Dictionary<IObjectBase, List<IObjectBase>> GeneratedForModule = new Dictionary<IObjectBase, List<IObjectBase>>();
 
     readonly Type[][] ArgumentSchema = new Type[][] 
     {
@@ -133,6 +136,11 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
         return Enumerable.Empty<IObjectBase>();
       }
 
+      if (GeneratedForModule.ContainsKey(swModule))
+      {
+        return GeneratedForModule[swModule];
+      }
+
       ulong OriginalSegmentAddress = UInt64.MaxValue;
       ulong MaximumSegmentAddress = 0;
 
@@ -223,6 +231,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
       }
 
       iRelSegment.Add(RelocatedSegments, swModule, null);
+      GeneratedForModule.Add(swModule, RelocatedSegments);
 
       return RelocatedSegments;
     }

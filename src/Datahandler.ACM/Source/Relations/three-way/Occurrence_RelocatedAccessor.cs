@@ -15,6 +15,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations{
         private IObjectBase OriginalSWModule;
         private IEnumerable<IObjectBase> OriginalSegments;
         private IEnumerable<IObjectBase> OriginalOccurrences;
+        private Dictionary<IObjectBase, List<IObjectBase>> GeneratedForModule = new Dictionary<IObjectBase, List<IObjectBase>>();
         
         private IRelationAccessor iRelSegment;
         private IRelationAccessor iRelOccurrence;
@@ -81,6 +82,9 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations{
             if (OriginalSegments == null || !OriginalSegments.Any())
                 return Enumerable.Empty<IObjectBase>();
 
+            if (GeneratedForModule.ContainsKey(swModule))
+                return GeneratedForModule[swModule];
+
             List<IObjectBase> generatedOccs = new List<IObjectBase>();
             
             foreach (IObjectBase Segment in this.OriginalSegments) {
@@ -121,6 +125,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations{
             }
 
             this.iRelOccurrence.Add(generatedOccs, swModule);
+            GeneratedForModule.Add(swModule, generatedOccs);
 
 
             return generatedOccs;
