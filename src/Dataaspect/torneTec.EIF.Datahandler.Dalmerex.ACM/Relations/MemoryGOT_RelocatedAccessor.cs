@@ -97,7 +97,6 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
                 {
                     ulong segGOTOrigAddress = this.datAddress.GetValue(segmentGOTOrig);
                     ulong segGOTLength = this.datLength.GetValue(segmentGOTOrig);
-                    ulong addressDifference = segGOTRelocAddress - segGOTOrigAddress;
                     foreach (IObjectBase memory in this.OriginalMemories)
                     {
                         ulong memoryStartAddress = this.datAddress.GetValue(memory);
