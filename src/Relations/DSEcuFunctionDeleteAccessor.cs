@@ -98,10 +98,10 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
 
         private IResult Remove(IObjectBase obj, IObjectBase parent)
         {
-            IEnumerable<IObjectBase> bCIOOD = relOccurrenceInverse.Children(obj);
-            IObjectBase firstOccurrenceData = bCIOOD.Where(o => (string)datEntityTypeName.GetValue(o) == "torneTec_EIF_SWModule").FirstOrDefault();
-            IEnumerable<IObjectBase> bac = bCIOOD.Except(new IObjectBase[] { firstOccurrenceData });
-            relDelete.Remove(bac, null);
+            IEnumerable<IObjectBase> occurrenceParents = relOccurrenceInverse.Children(obj);
+            IObjectBase swModule = occurrenceParents.Where(o => (string)datEntityTypeName.GetValue(o) == "torneTec_EIF_SWModule").FirstOrDefault();
+            IEnumerable<IObjectBase> otherParents = occurrenceParents.Except(new IObjectBase[] { swModule });
+            relDelete.Remove(otherParents, null);
 
             List<IObjectBase> opcodes = relOpcode.Children(obj).ToList();
 

@@ -51,19 +51,19 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
 
     public override IEnumerable<IObjectBase> Children(IObjectBase t)
     {
-      bool t2;
-      if (!cacheFilteredOccurrences.TryGetValue(t, out t2))
+      bool hasNamedOccurrence;
+      if (!cacheFilteredOccurrences.TryGetValue(t, out hasNamedOccurrence))
       {
-        IObjectBase t3;
-        t2 = FindNodes.FindOne<IObjectBase>(
-                out t3,
+        IObjectBase namedOccurrence;
+        hasNamedOccurrence = FindNodes.FindOne<IObjectBase>(
+                out namedOccurrence,
                 relSWModuleToOccurrence,
                 new IObjectBase[] { t },
                 o =>
                   regexp.Match(datName.GetValue(o)).Success);
-        cacheFilteredOccurrences.Add(t, t2);
+        cacheFilteredOccurrences.Add(t, hasNamedOccurrence);
       }
-      return t2 ? new IObjectBase[] { t } : Enumerable.Empty<IObjectBase>();
+      return hasNamedOccurrence ? new IObjectBase[] { t } : Enumerable.Empty<IObjectBase>();
     }
   }
 }

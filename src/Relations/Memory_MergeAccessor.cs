@@ -147,7 +147,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
 			foreach (var currentMemory in memoryList)
 			{
 				var SWModules = this.iRelMemoryInverse.Children(currentMemory).Where(o => this.datEntityTypeName.GetValue(o) == "torneTec_EIF_SWModule");
-				var dataeleme = SWModules.FirstOrDefault();
+				var swModule = SWModules.FirstOrDefault();
 
 				ulong address	= this.datAddress.GetValue(currentMemory);
 				ulong addressEnd= address + this.datLength.GetValue(currentMemory);
@@ -205,7 +205,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
 					this.dataManagement.TransactionAspect.SwitchToWritingState(writeTransaction);
 
 					copyMemoryFromConfig = this.iGenMemory.Generate(address, content, ((Flags)this.datFlags.GetValue(currentMemory) | Flags.HBPCopy));
-					this.iRelMemory.Add(copyMemoryFromConfig, dataeleme, null);
+					this.iRelMemory.Add(copyMemoryFromConfig, swModule, null);
 					this.dataManagement.TransactionAspect.SwitchToReadingState(writeTransaction);
 				}
 				listMemoryToReturn.Add(copyMemoryFromConfig);

@@ -55,8 +55,8 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
       {
         if (null == relCfgEntToStatus.Children(o).FirstOrDefault())
         {
-          IObjectBase static_ = relStatusToOrigCfgEntInv.Children(o).FirstOrDefault();
-          if (null != static_)
+          IObjectBase origCfgEnt = relStatusToOrigCfgEntInv.Children(o).FirstOrDefault();
+          if (null != origCfgEnt)
           {
             result = Result.Error;
           }
