@@ -134,7 +134,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
       private static IRelationAccessor iRelTSystem2OpcodeSequenceRelationDefault = null;
 
       [RelationAccessorProvider("torneTec_EIF_Datahandler_ACM_TSystem2OpcodeSequenceInfo")]
-      public static IRelationAccessor TSystem2OpcodeISequenceRelation(IInitializationInfo initInfo, IList args)
+      public static IRelationAccessor TSystem2OpcodeSequenceRelation(IInitializationInfo initInfo, IList args)
       {
          if (1 == args.Count)
          {
@@ -381,7 +381,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
 
       private static IRelationAccessor iRelMemoryCopy = null;
       [RelationAccessorProvider("torneTec_EIF_Datahandler_ACM_Memory_Copy")]
-      public static IRelationAccessor MemoryComfigurationRelation(IInitializationInfo initInfo, IList args)
+      public static IRelationAccessor MemoryConfigurationRelation(IInitializationInfo initInfo, IList args)
       {
          if (null == iRelMemoryCopy)
          {
@@ -397,7 +397,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
       private static IRelationAccessor iRelObjectCopy = null;
 
       [RelationAccessorProvider("torneTec_EIF_Datahandler_ACM_Object_Copy")]
-      public IRelationAccessor SymbolComfigurationRelation(IInitializationInfo initInfo, IList args)
+      public IRelationAccessor ObjectCopyRelation(IInitializationInfo initInfo, IList args)
       {
          if (null == iRelObjectCopy)
          {
@@ -696,7 +696,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
       }
 
       [RelationAccessorProvider("torneTec_EIF_Datahandler_ACM_Application_Delete")]
-      public static IRelationAccessor ApplicaitonDeleteRelation(IInitializationInfo initInfo, IList args)
+      public static IRelationAccessor ApplicationDeleteRelation(IInitializationInfo initInfo, IList args)
       {
          return new ApplicationDeleteAccessor(initInfo.BaseAccess, initInfo.Access, args);
       }
