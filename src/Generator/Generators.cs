@@ -36,8 +36,7 @@ namespace torneTec.EIF.Datahandler.ACM.Generator
         IObjectBase iObjectSWModule = (IObjectBase)args[1];
         Container Flags = (Container)args[2];
 
-        Tool Tool;
-        Tool = Tool.GetTool(Handle, iObjectSWModule, Flags);
+        Tool Tool = Tool.GetTool(Handle, iObjectSWModule, Flags);
 
         OpcodeSequenceGeneratorDB.Add(args, Tool.BaseTool.Access.DataAspect.GetGenerator<IObjectBase>("torneTec_EIF_Datahandler_Opcode_Sequence", Tool.Handle, Tool.Flags)); // add it
       }

@@ -37,7 +37,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
             if (retVal == 0)
             {
                 Handle = (Container)args[0];
-                Decorated = (IRelationAccessor)this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_SWModule_Occurrence", Handle);
+                Decorated = this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_SWModule_Occurrence", Handle);
             }
             else
             {
@@ -54,9 +54,9 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
 
             this.datEntityTypeName = this.dataKernel.DataAspect.GetDataAccessor<string>("EntityTypeName");
             this.datClientIsDeleted = this.dataManagement.DataAspect.GetDataAccessor<bool>("IsDeleted");
-            this.relOccurrences = (IRelationAccessor)this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_SWModule_Occurrence", Handle);
-            this.relOccurrenceInverse = (IRelationAccessor)this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_SWModule_OccurrenceInverse", Handle);
-            this.relOpcodeSequence = (IRelationAccessor)this.dataKernel.DataAspect.GetRelationAccessor("torneTec_EIF_Opcode_Sequence");
+            this.relOccurrences = this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_SWModule_Occurrence", Handle);
+            this.relOccurrenceInverse = this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_SWModule_OccurrenceInverse", Handle);
+            this.relOpcodeSequence = this.dataKernel.DataAspect.GetRelationAccessor("torneTec_EIF_Opcode_Sequence");
         }
 
         public override IResult CanRemove(IEnumerable<IObjectBase> eN, IObjectBase parent)
@@ -76,7 +76,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
         private IResult Remove(IObjectBase obj, IObjectBase parent)
         {
             Container contFunctionCalls = new Container("SetIsDeletedForFunctionCalls", "");
-            IRelationAccessor relObjectsVisible = (IRelationAccessor)this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_GUIHandler_Objects_Visible", this.Handle);
+            IRelationAccessor relObjectsVisible = this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_GUIHandler_Objects_Visible", this.Handle);
             this.Handle.Add("torneTec_EIF_Objects_Visible", typeof(IRelationAccessor), relObjectsVisible);
 
             //der Occurrence des Funktionsaufrufs

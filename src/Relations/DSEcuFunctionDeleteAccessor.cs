@@ -99,7 +99,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
         private IResult Remove(IObjectBase obj, IObjectBase parent)
         {
             IEnumerable<IObjectBase> occurrenceParents = relOccurrenceInverse.Children(obj);
-            IObjectBase swModule = occurrenceParents.Where(o => (string)datEntityTypeName.GetValue(o) == "torneTec_EIF_SWModule").FirstOrDefault();
+            IObjectBase swModule = occurrenceParents.Where(o => datEntityTypeName.GetValue(o) == "torneTec_EIF_SWModule").FirstOrDefault();
             IEnumerable<IObjectBase> otherParents = occurrenceParents.Except(new IObjectBase[] { swModule });
             relDelete.Remove(otherParents, null);
 

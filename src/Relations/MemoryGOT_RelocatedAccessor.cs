@@ -54,10 +54,10 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
         private void InitMembers(Container Handle, IObjectBase origSWModule)
         {
             this.iGenMemory = this.dataManagement.DataAspect.GetGenerator<IObjectBase>("torneTec_EIF_Memory");
-            this.iRelSegment = (IRelationAccessor)this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_Segment", Handle);
-            this.iRelCopyConfig = (IRelationAccessor)this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_CopyConfig", Handle);
-            this.iRelCopyConfigInverse = (IRelationAccessor)this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_CopyConfigInverse", Handle);
-            this.iRelMemory = (IRelationAccessor)this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_Memory", Handle);
+            this.iRelSegment = this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_Segment", Handle);
+            this.iRelCopyConfig = this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_CopyConfig", Handle);
+            this.iRelCopyConfigInverse = this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_CopyConfigInverse", Handle);
+            this.iRelMemory = this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_Memory", Handle);
             this.datAddress = this.dataManagement.DataAspect.GetDataAccessor<ulong>("Address");
             this.datLength = this.dataManagement.DataAspect.GetDataAccessor<ulong>("Length");
             this.datFlags = this.dataManagement.DataAspect.GetDataAccessor<uint>("Flags");
@@ -104,9 +104,8 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
                         if ((segGOTOrigAddress >= memoryStartAddress) && (segGOTOrigAddress + segGOTLength <= memoryEndAddress))
                         {
                             // Innerhalb dieses Memory Objekts befindet sich der GOT - die neuen GOT Bytes liegen an der Adresse des verschobenen GOT
-                            ulong memoryAdress = segGOTRelocAddress;
                             List<byte> newContent = AddGOTBytes(memory, segmentGOTOrig, segmentsRelocatedNotGOT);
-                            IObjectBase newMemory = this.iGenMemory.Generate(memoryAdress, newContent, (Memory.Flags)this.datFlags.GetValue(memory));
+                            IObjectBase newMemory = this.iGenMemory.Generate(segGOTRelocAddress, newContent, (Memory.Flags)this.datFlags.GetValue(memory));
                             this.iRelCopyConfig.Add(segmentGOTOrig, newMemory);
                             this.iRelCopyConfig.Add(newMemory, memory);
                             newList.Add(newMemory);

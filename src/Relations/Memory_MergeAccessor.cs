@@ -172,8 +172,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
 						}
 						ulong	insertat    = (addressConfig - address);
 
-						var     adud		= content;
-						IEnumerable<byte> updated		= BitHandler.MergeLists(adud, contentConfig, (uint) insertat);
+						IEnumerable<byte> updated		= BitHandler.MergeLists(content, contentConfig, (uint) insertat);
 						content = new List<byte>(updated);
 						merged = true;
 					}
@@ -188,8 +187,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
 					{
 						List<byte> contcurCopy = new List<byte>(this.datContent.GetValue(currentMemoryCopy));
 						ulong      insertat    = (currentCopyAddress - address);
-						var        adud        = content;
-						IEnumerable<byte>    updated     = BitHandler.MergeLists(adud, contcurCopy, (uint)insertat);
+						IEnumerable<byte>    updated     = BitHandler.MergeLists(content, contcurCopy, (uint)insertat);
 						
 						content = new List<byte>(updated);
 						removeFromCopy.Add(currentMemoryCopy);

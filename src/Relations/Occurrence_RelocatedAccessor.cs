@@ -66,7 +66,7 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations{
 
             this.OriginalSWModule = origSWModule;
             this.OriginalSegments = iRelSegment.Children(origSWModule).OrderBy(sorting);            
-            this.OriginalOccurrences = iRelOccurrence.Children(origSWModule).OrderBy(sorting);;
+            this.OriginalOccurrences = iRelOccurrence.Children(origSWModule).OrderBy(sorting);
         
         }
 

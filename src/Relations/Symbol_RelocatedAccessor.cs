@@ -51,9 +51,9 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
         private void InitMembers(Container Handle, IObjectBase origSWModule)
         {
             this.iGenSymbol = this.dataManagement.DataAspect.GetGenerator<IObjectBase>("torneTec_EIF_Symbol");
-            this.iRelSegment = (IRelationAccessor)this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_Segment", Handle);
-            this.iRelSymbol = (IRelationAccessor)this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_Symbol", Handle);
-            this.iRelCopyConfig = (IRelationAccessor)this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_CopyConfig", Handle);
+            this.iRelSegment = this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_Segment", Handle);
+            this.iRelSymbol = this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_Symbol", Handle);
+            this.iRelCopyConfig = this.dataManagement.DataAspect.GetRelationAccessor("torneTec_EIF_CopyConfig", Handle);
             this.datName = this.dataManagement.DataAspect.GetDataAccessor<string>("Name");
             this.datAddress = this.dataManagement.DataAspect.GetDataAccessor<ulong>("Address");
             this.datLength = this.dataManagement.DataAspect.GetDataAccessor<ulong>("Length");
