@@ -281,10 +281,7 @@ namespace torneTec.Common.DSSecureInit
 
 // Namespaces the plug-in imports and uses nothing from.
 namespace torneTec.Common.Foundation.BasicDataStructureInterfaces { internal class Imported { } }
-namespace torneTec.EIF.DataObject.Definitions.Application { internal class Imported { } }
-namespace torneTec.EIF.DataObject.Definitions.Opcode { internal class Imported { } }
 namespace torneTec.EIF.Dataobject.Definitions.Application { internal class Imported { } }
-namespace torneTec.EIF.Dataobject.Definitions.SwModule { internal class Imported { } }
 namespace torneTec.EIF.Dataobject.Definitions.CheckTypes { internal class Imported { } }
 namespace torneTec.EIF.Tools.Dalmerex.Base { internal class Imported { } }
 namespace TorneTec.Hbc.Data.Accessors { internal class Imported { } }

@@ -8,8 +8,8 @@ namespace torneTec.EIF.Datahandler.Dalmerex.ACM.Relations
    using torneTec.Common.Foundation.BasicDataStructureInterfaces;
    using torneTec.Common.Foundation.FundamentalTypes;
    using torneTec.Common.Foundation.GraphAlgorithms;
-   using torneTec.EIF.DataObject.Definitions.Application;
-   using torneTec.EIF.DataObject.Definitions.Opcode;
+   using torneTec.EIF.Dataobject.Definitions.Application;
+   using torneTec.EIF.Dataobject.Definitions.Opcode;
    using torneTec.EIF.Datahandler.Dalmerex.ACM;
    using torneTec.EIF.GUI.Definitions;
    using torneTec.EIF.Tools;

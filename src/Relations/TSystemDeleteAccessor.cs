@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using torneTec.EIF.Dataobject.Definitions.SwModule;
+using torneTec.EIF.Dataobject.Definitions.SWModule;
 using torneTec.EIF.Tools;
 using TorneTec.Hbc.Data;
 using TorneTec.Hbc.Data.Helpers.Misc;
